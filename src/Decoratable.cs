@@ -1,0 +1,10 @@
+/*
+ * Objects animated once per call until DecorativeAnimate reports completion.
+ */
+using UnityEngine;
+
+public interface Decoratable {
+	bool DecorativeAnimate();
+	
+	GameObject getGameObject();
+}
