@@ -33,7 +33,6 @@ public class ClassicGrid : MainGrid
     private float SHOT_FIRE_Y_ATTACK = 8;
 
     private float SHOT_FIRE_Y;
-    private GameObject levelText, levelLabelText, scoreText, scoreLabelText, highscoreText, highscoreLabelText;
     public GameObject aCenterOrbSprite;
 
     public Orb anOrb;
@@ -363,83 +362,7 @@ public class ClassicGrid : MainGrid
         transform.localScale = new Vector3(whPct, whPct, whPct);
         transform.position = new Vector3(0, dy, 0);
 
-        float controlMargin = 0.1f;// may include notch width
-        if (deviceIsTall)
-        {
-            controlMargin = 0.2f;
-        }
-
-        float controlZ = -6;
-
-        backText = Instantiate<GameObject>(aTextBW) as GameObject;
-        backText.transform.localScale *= (float)1.5;
-        backText.transform.localPosition =
-            new Vector3(controlMargin + (-WW * whPct), WH - (deviceIsIphoneX ? 0.1f : 0), controlZ);
-        backText.GetComponent<TextMesh>().anchor = TextAnchor.UpperLeft;
-
-        if (gs.mode == GameState.ATTACK)
-        {
-            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< ATTACK";
-        }
-        else if (gs.mode == GameState.BLAST)
-        {
-            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< DEFEND";
-        }
-        else
-        {
-            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< MENU";
-        }
-
-        float labelFont = 1.5f;
-        float dataFont = 3.5f;
-        float stack = 0.8f;
-        float hof = -WH + stack;
-        if (deviceIsIphoneX)
-            hof += 1;
-        highscoreText = Instantiate<GameObject>(aTextBW) as GameObject;
-        highscoreText.transform.localScale *= dataFont;
-        highscoreText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
-        highscoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        highscoreText.GetComponent<TextMesh>().text = "" + Options.options().highscore;
-
-        highscoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
-        highscoreLabelText.transform.localScale *= labelFont;
-        highscoreLabelText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
-        highscoreLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        highscoreLabelText.GetComponent<TextMesh>().text = "HIGHSCORE";
-        hof++;
-
-        scoreText = Instantiate<GameObject>(aTextBW) as GameObject;
-        scoreText.transform.localScale *= dataFont;
-        scoreText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
-        scoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        scoreText.GetComponent<TextMesh>().text = "" + gs.score;
-
-        scoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
-        scoreLabelText.transform.localScale *= labelFont;
-        scoreLabelText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
-        scoreLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        scoreLabelText.GetComponent<TextMesh>().text = "SCORE";
-
-        hof++;
-
-        levelText = Instantiate<GameObject>(aTextBW) as GameObject;
-        levelText.transform.localScale *= dataFont;
-        levelText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
-        levelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        levelText.GetComponent<TextMesh>().text = "" + Options.options().bestLevel;
-
-        levelLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
-        levelLabelText.transform.localScale *= labelFont;
-        levelLabelText.transform.localPosition =
-            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
-        levelLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
-        levelLabelText.GetComponent<TextMesh>().text = "LEVEL";
+        StartHud();
 
         if (gs.mode == GameState.ATTACK)
         {
@@ -1044,13 +967,7 @@ public class ClassicGrid : MainGrid
 
         if (anyBlown)
         {
-            scoreText.GetComponent<TextMesh>().text = "" + gs.score;
-            if (gs.score > Options.options().highscore)
-            {
-                Options.options().highscore = gs.score;
-                highscoreText.GetComponent<TextMesh>().text = "" + Options.options().highscore;
-                Options.options().needsSave = true;
-            }
+            ShowScore();
             NumberRaiseFrom(sum / (float)count, "" + points);
         }
     }
@@ -1944,30 +1861,12 @@ public class ClassicGrid : MainGrid
                 && !dead)
             {
                 Debug.Log("MsgDone2 " + key + " " + levelWon + " " + dead);
-                gs.level++;
-                if (gs.level > Options.options().bestLevel)
-                {
-                    Options.options().bestLevel = gs.level;
-                    Options.options().needsSave = true;
-                }
-                Options.options().SaveIfNeeded();
-                levelText.GetComponent<TextMesh>().text = "" + gs.level;
+                NextLevel();
                 CreateGrid();
                 RekindNonFireShotOrbs();
                 NewShotAllowIncomings(false);
             }
-            if (key.Equals ("GameOver")
-                && dead) {
-                Debug.Log ("go1");
-                dead = false;
-                gameover = true;
-                gameoverImmediate = false;
-                gameoverInMenu = menuOn;
-                gameOverPhaseOneGrayOutAlpha = 0f;
-                MenuOn ();
-                playSquare.SetActive (false);
-                playText.SetActive (false);
-            }
+            OnGameOverMsgDone(key);
         }
 
         private Orb OrbRead(BinaryReader iss)

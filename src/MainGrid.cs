@@ -16,6 +16,7 @@ public abstract class MainGrid : MonoBehaviour {
 
     protected TitleScript titleAxis;
     protected GameObject menuGameObject, menuSquare, playSquare, playText, contSquare, contText, contText2, contText3, infoText, backText;
+    protected GameObject levelText, levelLabelText, scoreText, scoreLabelText, highscoreText, highscoreLabelText;
 
     public GameObject aSquare, aText, aTextBW;
 
@@ -631,6 +632,127 @@ public abstract class MainGrid : MonoBehaviour {
     }
 
     protected abstract void MsgDone(string key);
+
+    // The back text and the LEVEL, SCORE and HIGHSCORE texts of either grid.
+    protected void StartHud()
+    {
+        float controlMargin = 0.1f;// may include notch width
+        if (deviceIsTall)
+        {
+            controlMargin = 0.2f;
+        }
+
+        float controlZ = -6;
+
+        backText = Instantiate<GameObject>(aTextBW) as GameObject;
+        backText.transform.localScale *= (float)1.5;
+        backText.transform.localPosition =
+            new Vector3(controlMargin + (-WW * whPct), WH - (deviceIsIphoneX ? 0.1f : 0), controlZ);
+        backText.GetComponent<TextMesh>().anchor = TextAnchor.UpperLeft;
+
+        if (gs.mode == GameState.ATTACK)
+        {
+            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< ATTACK";
+        }
+        else if (gs.mode == GameState.DEFEND)
+        {
+            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< DEFEND";
+        }
+        else
+        {
+            backText.GetComponent<TextMesh>().text = deviceIsIphoneX ? "     < MENU" : "< MENU";
+        }
+
+        float labelFont = 1.5f;
+        float dataFont = 3.5f;
+        float stack = 0.8f;
+        float hof = -WH + stack;
+        if (deviceIsIphoneX)
+            hof += 1;
+        highscoreText = Instantiate<GameObject>(aTextBW) as GameObject;
+        highscoreText.transform.localScale *= dataFont;
+        highscoreText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
+        highscoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        highscoreText.GetComponent<TextMesh>().text = "" + Options.options().highscore;
+
+        highscoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        highscoreLabelText.transform.localScale *= labelFont;
+        highscoreLabelText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
+        highscoreLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        highscoreLabelText.GetComponent<TextMesh>().text = "HIGHSCORE";
+        hof++;
+
+        scoreText = Instantiate<GameObject>(aTextBW) as GameObject;
+        scoreText.transform.localScale *= dataFont;
+        scoreText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
+        scoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        scoreText.GetComponent<TextMesh>().text = "" + gs.score;
+
+        scoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        scoreLabelText.transform.localScale *= labelFont;
+        scoreLabelText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
+        scoreLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        scoreLabelText.GetComponent<TextMesh>().text = "SCORE";
+
+        hof++;
+
+        levelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        levelText.transform.localScale *= dataFont;
+        levelText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
+        levelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        levelText.GetComponent<TextMesh>().text = "" + Options.options().bestLevel;
+
+        levelLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        levelLabelText.transform.localScale *= labelFont;
+        levelLabelText.transform.localPosition =
+            new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
+        levelLabelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
+        levelLabelText.GetComponent<TextMesh>().text = "LEVEL";
+    }
+
+    protected void ShowScore()
+    {
+        scoreText.GetComponent<TextMesh>().text = "" + gs.score;
+        if (gs.score > Options.options().highscore)
+        {
+            Options.options().highscore = gs.score;
+            highscoreText.GetComponent<TextMesh>().text = "" + Options.options().highscore;
+            Options.options().needsSave = true;
+        }
+    }
+
+    protected void NextLevel()
+    {
+        gs.level++;
+        if (gs.level > Options.options().bestLevel)
+        {
+            Options.options().bestLevel = gs.level;
+            Options.options().needsSave = true;
+        }
+        Options.options().SaveIfNeeded();
+        levelText.GetComponent<TextMesh>().text = "" + gs.level;
+    }
+
+    protected void OnGameOverMsgDone(string key)
+    {
+        if (key.Equals ("GameOver")
+            && dead) {
+            Debug.Log ("go1");
+            dead = false;
+            gameover = true;
+            gameoverImmediate = false;
+            gameoverInMenu = menuOn;
+            gameOverPhaseOneGrayOutAlpha = 0f;
+            MenuOn ();
+            playSquare.SetActive (false);
+            playText.SetActive (false);
+        }
+    }
 
     protected abstract void OnTeach();
 
