@@ -16,11 +16,13 @@ public sealed class Run : IDisposable
     public readonly string Data;
     readonly StringWriter log = new StringWriter();
     readonly TextWriter stdout = Console.Out;
-    readonly bool ownsData;
+    readonly bool keep;
 
-    public Run(string identifier, string data = null, int seed = 1)
+    /// <summary>Starts the game with its settings and saved games in data (a new folder if none
+    /// is given), deleted at the end unless kept for a later start.</summary>
+    public Run(string identifier, string data = null, int seed = 1, string streamingAssets = null, bool keep = false)
     {
-        ownsData = data == null;
+        this.keep = keep;
         Data = data ?? Directory.CreateTempSubdirectory("game").FullName;
         Options._options = null;
         Ads.ads = null;
@@ -32,6 +34,8 @@ public sealed class Run : IDisposable
         Console.SetOut(log);
         Console.SetIn(new StringReader(""));
         Host.Start(identifier, Data);
+        if (streamingAssets != null)
+            Application.streamingAssetsPath = streamingAssets;
         Do("frames 3");
     }
 
@@ -87,6 +91,6 @@ public sealed class Run : IDisposable
     {
         Console.SetOut(stdout);
         Assert.DoesNotContain("Exception", log.ToString());
-        if (ownsData) Directory.Delete(Data, true);
+        if (!keep) Directory.Delete(Data, true);
     }
 }

@@ -32,7 +32,7 @@ public class StartTests
     public void SettingsAndProgressAreKept()
     {
         string data = Directory.CreateTempSubdirectory("game").FullName;
-        using (var run = new Run("com.mivetro.attack", data))
+        using (var run = new Run("com.mivetro.attack", data, keep: true))
         {
             Options options = Options.options();
             options.highscore = 120;
@@ -41,7 +41,7 @@ public class StartTests
             options.Save();
         }
         Assert.True(File.Exists(Path.Combine(data, "options1.dat")));
-        using (var run = new Run("com.mivetro.attack", data))
+        using (var run = new Run("com.mivetro.attack", data, keep: true))
         {
             Assert.Equal(1, Options.options().loadCount);
             Assert.Equal(60, Options.options().adWait);
@@ -54,7 +54,6 @@ public class StartTests
             Assert.Equal(120, Options.options().highscore);
             Assert.Equal(4, Options.options().bestLevel);
         }
-        Directory.Delete(data, true);
     }
 
     [Fact]
@@ -102,7 +101,7 @@ public class StartTests
         string data = Directory.CreateTempSubdirectory("game").FullName;
         long score;
         int queued;
-        using (var run = new Run("com.mivetro.attack", data))
+        using (var run = new Run("com.mivetro.attack", data, keep: true))
         {
             run.Play();
             ClassicGrid grid = Run.Find<ClassicGrid>();
@@ -120,6 +119,5 @@ public class StartTests
             Assert.Equal(queued, grid.shotsQueue.Count);
             Assert.DoesNotContain("\"PLAY\"", run.Screen());
         }
-        Directory.Delete(data, true);
     }
 }
