@@ -599,7 +599,8 @@ public class Ads
     // Handle reward based video loaded event.
     private void onRewardedVideoLoaded(string adUnitId)
     {
-		admobRewardFailed = false;
+		mopubRewardReady = true;
+		mopubRewardFailed = false;
         MonoBehaviour.print("onRewardedVideoLoaded");
     }
 	
