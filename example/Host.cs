@@ -4,6 +4,7 @@
  * pixels from the bottom left, as Unity's Input.mousePosition.
  */
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -12,6 +13,12 @@ using UnityEngine;
 public static class Host
 {
     static readonly int DRAG_FRAMES = 5;
+
+    /// <summary>How many numbers each command takes.</summary>
+    static readonly Dictionary<string, int> NUMBERS = new Dictionary<string, int>
+    {
+        { "frames", 1 }, { "down", 2 }, { "up", 2 }, { "tap", 2 }, { "drag", 4 },
+    };
 
     public static void Start(string identifier, string dataPath = null, int width = 1080, int height = 1920, float dpi = 440)
     {
@@ -32,7 +39,12 @@ public static class Host
     public static bool Run(string line)
     {
         string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-        float[] n = w.Skip(1).Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+        float[] n = w.Skip(1).Select(s => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f) ? f : float.NaN).ToArray();
+        if (w.Length > 0 && NUMBERS.TryGetValue(w[0], out int wanted) && (n.Length < wanted || n.Take(wanted).Any(float.IsNaN)))
+        {
+            Console.WriteLine("Bad command: " + line);
+            return true;
+        }
         switch (w.Length == 0 ? "" : w[0])
         {
             case "": break;

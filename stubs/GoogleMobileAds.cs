@@ -39,76 +39,87 @@ namespace GoogleMobileAds.Api
         public double Amount { get; set; }
     }
 
-    public class InterstitialAd
+    /// <summary>What both ads share: a load that answers at once, and the show of a loaded ad.</summary>
+    public abstract class StandInAd
     {
-        readonly string adUnitId;
-        bool loaded;
+        internal string adUnitId;
+        internal bool loaded;
 
         public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdClosed, OnAdLeavingApplication;
         public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
 
-        public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
+        internal abstract string Kind { get; }
 
-        public void LoadAd(AdRequest request)
+        internal void Load()
         {
             loaded = !AdStandIn.NoFill;
-            AdStandIn.Print("AdMob", loaded ? "interstitial loaded" : "interstitial failed to load", adUnitId);
+            AdStandIn.Print("AdMob", Kind + (loaded ? " loaded" : " failed to load"), adUnitId);
             if (loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
             else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" });
         }
 
         public bool IsLoaded() => loaded;
 
+        /// <summary>Opens the ad if one is loaded.</summary>
+        internal bool Open()
+        {
+            if (!loaded) return false;
+            loaded = false;
+            AdStandIn.Print("AdMob", Kind + " shown", adUnitId);
+            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            return true;
+        }
+
+        internal void Close()
+        {
+            AdStandIn.Print("AdMob", Kind + " closed", adUnitId);
+            OnAdClosed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    public class InterstitialAd : StandInAd
+    {
+        public InterstitialAd(string adUnitId) { this.adUnitId = adUnitId; }
+
+        internal override string Kind => "interstitial";
+
+        public void LoadAd(AdRequest request) => Load();
+
         public void Show()
         {
-            if (!loaded) return;
-            loaded = false;
-            AdStandIn.Print("AdMob", "interstitial shown", adUnitId);
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
-            AdStandIn.Print("AdMob", "interstitial closed", adUnitId);
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
+            if (Open()) Close();
         }
 
         public void Destroy() { loaded = false; }
     }
 
-    public class RewardBasedVideoAd
+    public class RewardBasedVideoAd : StandInAd
     {
         internal static RewardBasedVideoAd instance;
-        string adUnitId;
-        bool loaded;
 
         public static RewardBasedVideoAd Instance => instance ?? (instance = new RewardBasedVideoAd());
 
-        public event EventHandler<EventArgs> OnAdLoaded, OnAdOpening, OnAdStarted, OnAdClosed, OnAdLeavingApplication;
-        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<EventArgs> OnAdStarted;
         public event EventHandler<Reward> OnAdRewarded;
+
+        internal override string Kind => "rewarded video";
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
             this.adUnitId = adUnitId;
-            loaded = !AdStandIn.NoFill;
-            AdStandIn.Print("AdMob", loaded ? "rewarded video loaded" : "rewarded video failed to load", adUnitId);
-            if (loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+            Load();
         }
-
-        public bool IsLoaded() => loaded;
 
         public void Show()
         {
-            if (!loaded) return;
-            loaded = false;
-            AdStandIn.Print("AdMob", "rewarded video opened", adUnitId);
-            OnAdOpening?.Invoke(this, EventArgs.Empty);
+            if (!Open()) return;
             OnAdStarted?.Invoke(this, EventArgs.Empty);
             if (AdStandIn.Watched)
             {
                 AdStandIn.Print("AdMob", "rewarded video rewarded", adUnitId);
                 OnAdRewarded?.Invoke(this, new Reward { Type = "life", Amount = 1 });
             }
-            AdStandIn.Print("AdMob", "rewarded video closed", adUnitId);
-            OnAdClosed?.Invoke(this, EventArgs.Empty);
+            Close();
         }
     }
 }

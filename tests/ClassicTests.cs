@@ -19,8 +19,13 @@ public class ClassicTests
     /// point: below the middle for ATTACK's shot down the middle.</summary>
     internal static void Fire(Run run, ClassicGrid grid, int x = 540, int y = 900)
     {
-        Assert.True(run.Until(() => grid.shot != null && grid.shot.speed == 0 && grid.shot.targetX > 887, 100));
+        Ready(run, grid);
         run.Do("drag 540 1500 " + x + " " + y);
+    }
+
+    static void Ready(Run run, ClassicGrid grid)
+    {
+        Assert.True(run.Until(() => grid.shot != null && grid.shot.speed == 0 && grid.shot.targetX > 887, 100));
     }
 
     internal static IEnumerable<Orb> PlayOrbs(ClassicGrid grid)
@@ -45,7 +50,7 @@ public class ClassicTests
         foreach (Orb o in PlayOrbs(grid))
             o.kind = Other(grid.shot.kind);
         Fire(run, grid);
-        Assert.True(run.Until(() => Run.Shows("GAME OVER"), 200));
+        Assert.True(run.Until(() => Run.Shows("(OUT OF SHOTS)"), 200));
         Assert.True(run.Until(() => grid.menuOn));
         return grid;
     }
@@ -82,15 +87,31 @@ public class ClassicTests
             ClassicGrid grid = Run.Find<ClassicGrid>();
             foreach (Orb o in PlayOrbs(grid))
                 o.kind = grid.shot.kind;
+            int spare = grid.shotsSecondaryQueue.Count;
 
             Fire(run, grid);
             Assert.True(run.Until(() => Run.Shows("LEVEL COMPLETED"), 100));
             Assert.True(run.Until(() => Run.Shows("LEVEL 2"), 500));
             Assert.Equal(2, grid.gs.level);
             Assert.NotEmpty(PlayOrbs(grid));
+            Assert.Equal(spare + 7, grid.shotsSecondaryQueue.Count);
 
             Options._options = null;
             Assert.Equal(2, Options.options().bestLevel);
+        }
+    }
+
+    [Fact]
+    public void AttackEndsWhenAnOrbComesUpToTheShot()
+    {
+        using (var run = new Run("com.mivetro.attack"))
+        {
+            run.Play();
+            ClassicGrid grid = Run.Find<ClassicGrid>();
+            Ready(run, grid);
+            grid.grid[31, 17].kind = GameState.ORB_BALL1;
+            Assert.True(run.Until(() => Run.Shows("GAME OVER"), 10));
+            Assert.True(run.Until(() => grid.menuOn, 300));
         }
     }
 
@@ -99,14 +120,7 @@ public class ClassicTests
     {
         using (var run = new Run("com.mivetro.attack"))
         {
-            ClassicGrid grid = Run.Find<ClassicGrid>();
-            run.Play();
-            EmptyQueues(grid);
-            foreach (Orb o in PlayOrbs(grid))
-            o.kind = Other(grid.shot.kind);
-            Fire(run, grid);
-            Assert.True(run.Until(() => Run.Shows("(OUT OF SHOTS)"), 200));
-            Assert.True(run.Until(() => grid.menuOn));
+            GameOverOutOfShots(run);
             run.Do("frames 20");
             string screen = run.Screen();
             Assert.Contains("\"CONTINUE\"", screen);

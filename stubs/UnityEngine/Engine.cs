@@ -31,7 +31,6 @@ namespace UnityEngine
             routines.Clear();
             buildingAssets = false;
             Time.time = 0;
-            Time.frameCount = 0;
             Input.Clear();
             Physics2D.Clear();
             RewardBasedVideoAd.instance = null;
@@ -58,7 +57,6 @@ namespace UnityEngine
             EndOfFrame();
             Input.EndFrame();
             Time.time += Time.deltaTime;
-            Time.frameCount++;
         }
 
         /// <summary>Sends a message such as OnApplicationPause to every active script.</summary>
@@ -68,11 +66,11 @@ namespace UnityEngine
                 Send(mb, message, args);
         }
 
-        public static void Press(float x, float y) { Input.Set(x, y); Input.down = Input.held = true; }
+        public static void Press(float x, float y) { Input.Set(x, y); Input.down = true; }
 
         public static void Move(float x, float y) { Input.Set(x, y); }
 
-        public static void Release(float x, float y) { Input.Set(x, y); Input.up = true; Input.held = false; }
+        public static void Release(float x, float y) { Input.Set(x, y); Input.up = true; }
 
         internal static IEnumerable<GameObject> SceneObjects()
         {

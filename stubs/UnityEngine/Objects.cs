@@ -54,8 +54,6 @@ namespace UnityEngine
 
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Engine.buildingAssets) { }
 
         internal GameObject(string name, bool asset)

@@ -17,11 +17,10 @@ namespace UnityEngine
     {
         public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
         public Vector2 velocity;
-        public float mass = 1;
 
         public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
         {
-            velocity += force / mass * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime);
+            velocity += force * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime);
         }
     }
 

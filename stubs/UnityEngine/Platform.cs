@@ -52,7 +52,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time;
-        public static int frameCount;
         public static float deltaTime => 0.02f;
         public static float fixedDeltaTime => 0.02f;
     }
@@ -76,7 +75,7 @@ namespace UnityEngine
     /// screen pixels from the bottom left.</summary>
     public static class Input
     {
-        internal static bool down, up, held;
+        internal static bool down, up;
 
         public static Vector3 mousePosition { get; private set; }
 
@@ -84,13 +83,11 @@ namespace UnityEngine
 
         public static bool GetMouseButtonUp(int button) => button == 0 && up;
 
-        public static bool GetMouseButton(int button) => button == 0 && held;
-
         internal static void Set(float x, float y) { mousePosition = new Vector3(x, y, 0); }
 
         internal static void EndFrame() { down = up = false; }
 
-        internal static void Clear() { down = up = held = false; mousePosition = Vector3.zero; }
+        internal static void Clear() { down = up = false; mousePosition = Vector3.zero; }
     }
 
     public static class Debug
