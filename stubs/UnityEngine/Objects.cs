@@ -25,21 +25,21 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object
         {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
+            foreach (T found in Found<T>()) return found;
+            return null;
         }
 
-        public static T[] FindObjectsOfType<T>() where T : Object
+        public static T[] FindObjectsOfType<T>() where T : Object => new List<T>(Found<T>()).ToArray();
+
+        static IEnumerable<T> Found<T>() where T : Object
         {
-            var found = new List<T>();
             foreach (GameObject go in Engine.SceneObjects())
             {
                 if (!go.activeInHierarchy) continue;
-                if (go is T t) found.Add(t);
-                foreach (Component c in go.components)
-                    if (c is T tc) found.Add(tc);
+                if (go is T t) yield return t;
+                foreach (Component c in go.components.ToArray())
+                    if (c is T tc) yield return tc;
             }
-            return found.ToArray();
         }
 
         public override string ToString() => name + " (" + GetType().FullName + ")";
