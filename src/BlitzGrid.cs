@@ -444,6 +444,7 @@ public class BlitzGrid : MainGrid
 
     public void BubbleDropFrom(Block b)
     {
+        b.extraBall = false;
         Orb o = AllocOrb(GameState.ORB_BALL1);
         Vector3 p = b.transform.localPosition;
         o.GotoXY(p.x, p.y, -1);
@@ -453,6 +454,7 @@ public class BlitzGrid : MainGrid
 
     public void StarRaiseFrom(Block b)
     {
+        b.extraStar = false;
         Star star = b.star;
         star.transform.parent = this.transform;
         star.decorativeRiseFade = true;
@@ -478,6 +480,7 @@ public class BlitzGrid : MainGrid
 
     public void FreezeFrom(Block b)
     {
+        b.extraFreeze = false;
         Freeze freeze = b.freeze;
         freeze.transform.parent = this.transform;
         freeze.decorativeFrozen = true;

@@ -116,6 +116,35 @@ public class BlitzTests
         }
     }
 
+    [Theory]
+    [InlineData(BALL)]
+    [InlineData(STAR)]
+    [InlineData(FREEZE)]
+    public void AnItemThatTwoBallsEnterInOneFrameIsTakenOnce(int item)
+    {
+        using (var run = new Run("com.mivetro.blitz", Board(new[] { 0, 0, 5, 0 }, new[] { 2, 3, 0, item })))
+        {
+            BlitzGrid grid = Run.Find<BlitzGrid>();
+            Block block = At(grid, 0);
+            Vector3 under = At(grid, 3).transform.position - new Vector3(0, CELL, 0);
+            float y = block.transform.position.y;
+            grid.gs.numBalls = 2;
+            run.Do("drag 540 300 540 960");
+            Assert.True(run.Until(() => LiveBalls() == 2, 20));
+            float dx = -0.15f;
+            foreach (Orb ball in Object.FindObjectsOfType<Orb>().Where(o => o.GetComponent<Rigidbody2D>().bodyType == RigidbodyType2D.Dynamic))
+            {
+                ball.transform.position = under + new Vector3(dx *= -1, 0, 0);
+                ball.GetComponent<Rigidbody2D>().velocity = new Vector2(0, 20);
+            }
+
+            Assert.True(run.Until(() => grid.gs.level == 2, 1000));
+            Assert.Equal(item == BALL ? 3 : 2, grid.gs.numBalls);
+            Assert.Equal(item == STAR ? 10 : 0, grid.gs.score);
+            Assert.Equal(item == FREEZE, block.transform.position.y == y);
+        }
+    }
+
     [Fact]
     public void FreezeKeepsTheRowsInPlace()
     {
