@@ -576,6 +576,7 @@ public class Ads
     private void onInterstitialDismissed(string adUnitId)
     {
         isAwayInAd = false;
+        RequestInterstitialMopub();
     }
 
 	/// <summary>
@@ -653,11 +654,12 @@ public class Ads
     /// <summary>
     /// Reports only if isAwayInAd is still true from onRewardedVideoShown, since a failure to play
     /// has already cleared it and told the grid. A granted reward leads to WantContGameAfterAd;
-    /// otherwise the grid is told the ad failed.
+    /// otherwise the grid is told the ad failed. The next rewarded video is requested either way.
     /// </summary>
     private void onRewardedVideoClosed(string adUnitId)
     {
         MonoBehaviour.print("onRewardedVideoClosed");
+        RequestRewardBasedVideoMopub();
         if (isAwayInAd) {
             isAwayInAd = false;
             if (gotReward) {

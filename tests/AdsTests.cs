@@ -14,10 +14,10 @@ using Xunit;
 public class AdsTests
 {
     /// <summary>A data folder whose settings pick the ad networks for the next start.</summary>
-    static string Networks(bool admob, bool mopub)
+    static string Networks(bool admob, bool mopub, string identifier = "com.mivetro.attack")
     {
         string data = Directory.CreateTempSubdirectory("game").FullName;
-        using (var run = new Run("com.mivetro.attack", data, keep: true))
+        using (var run = new Run(identifier, data, keep: true))
         {
             Options options = Options.options();
             options.nextAdmob = admob;
@@ -97,6 +97,46 @@ public class AdsTests
             Assert.False(grid.menuOn);
             run.Do("drag 540 300 540 960");
             Assert.True(run.Until(() => grid.gs.level == 3, 1000));
+        }
+    }
+
+    /// <summary>Moves BLITZ's blocks down eight rows, too strong for one hit, and fires, so the
+    /// round ends the game.</summary>
+    static void BlitzGameOver(Run run, BlitzGrid grid)
+    {
+        foreach (Block b in grid.blocks)
+        {
+            b.transform.position -= new Vector3(0, 8 * 2 * 6.6666665f / 7, 0);
+            b.n = 99;
+        }
+        run.Do("drag 540 300 540 960");
+        Assert.True(run.Until(() => grid.menuOn, 600));
+    }
+
+    [Fact]
+    public void MopubShowsARewardedVideoAndAnInterstitialAgainInTheSameLaunch()
+    {
+        using (var run = new Run("com.mivetro.blitz", Networks(false, true, "com.mivetro.blitz")))
+        {
+            BlitzGrid grid = Run.Find<BlitzGrid>();
+            Func<string, int> count = what => Regex.Matches(run.Log, "MoPub stand-in: " + what).Count;
+            for (int game = 1; game <= 2; game++)
+            {
+                // CONTINUE plays a rewarded video and the game goes on, until the player ends it.
+                run.Play();
+                BlitzGameOver(run, grid);
+                run.Do("frames 20", "tap 540 960", "frames 2");
+                Assert.Equal(game, count("rewarded video closed"));
+                Assert.True(Run.Shows("CONTINUE GAME"));
+                run.Answer("Yes");
+                run.Do("tap 60 1890", "frames 3000");
+
+                // A game over left to count down shows an interstitial, the cool-down past.
+                run.Play();
+                BlitzGameOver(run, grid);
+                Assert.True(run.Until(() => count("interstitial shown") == game, 400));
+                Assert.True(run.Until(() => Run.Shows("PLAY"), 400));
+            }
         }
     }
 
