@@ -84,11 +84,8 @@ public class AdsTests
         {
             BlitzGrid grid = Run.Find<BlitzGrid>();
             run.Play();
-            foreach (Block b in grid.blocks)
-                b.transform.position -= new Vector3(0, 8 * 2 * 6.6666665f / 7, 0);
             int numbered = grid.blocks.FindAll(b => b.blockSprite.activeSelf).Count;
-            run.Do("drag 540 300 540 960");
-            Assert.True(run.Until(() => grid.menuOn, 600));
+            BlitzGameOver(run, grid);
 
             run.Do("frames 20", "tap 540 960", "frames 2");
             Assert.True(Run.Shows("CONTINUE GAME"));

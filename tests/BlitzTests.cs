@@ -46,9 +46,9 @@ public class BlitzTests
         Assert.True(run.Until(() => grid.gs.level == level + 1, 1000));
     }
 
-    static int LiveBalls()
+    static Orb[] LiveBalls()
     {
-        return Object.FindObjectsOfType<Rigidbody2D>().Count(rb => rb.bodyType == RigidbodyType2D.Dynamic && rb.GetComponent<Orb>() != null);
+        return Object.FindObjectsOfType<Orb>().Where(o => o.GetComponent<Rigidbody2D>().bodyType == RigidbodyType2D.Dynamic).ToArray();
     }
 
     static Block At(BlitzGrid grid, int column)
@@ -87,7 +87,7 @@ public class BlitzTests
             Assert.Equal(2, grid.gs.numBalls);
             Assert.Contains("Sound Sounds/level.wav", run.Log);
             run.Do("drag 540 300 540 960");
-            Assert.True(run.Until(() => LiveBalls() == 2, 20));
+            Assert.True(run.Until(() => LiveBalls().Length == 2, 20));
         }
     }
 
@@ -110,7 +110,7 @@ public class BlitzTests
         {
             BlitzGrid grid = Run.Find<BlitzGrid>();
             run.Do("drag 540 300 540 960");
-            Assert.True(run.Until(() => LiveBalls() == 4, 100));
+            Assert.True(run.Until(() => LiveBalls().Length == 4, 100));
             Assert.True(run.Until(() => grid.gs.level == 2, 1000));
             Assert.Equal(1, grid.gs.numBalls);
         }
@@ -130,9 +130,9 @@ public class BlitzTests
             float y = block.transform.position.y;
             grid.gs.numBalls = 2;
             run.Do("drag 540 300 540 960");
-            Assert.True(run.Until(() => LiveBalls() == 2, 20));
+            Assert.True(run.Until(() => LiveBalls().Length == 2, 20));
             float dx = -0.15f;
-            foreach (Orb ball in Object.FindObjectsOfType<Orb>().Where(o => o.GetComponent<Rigidbody2D>().bodyType == RigidbodyType2D.Dynamic))
+            foreach (Orb ball in LiveBalls())
             {
                 ball.transform.position = under + new Vector3(dx *= -1, 0, 0);
                 ball.GetComponent<Rigidbody2D>().velocity = new Vector2(0, 20);
