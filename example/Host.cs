@@ -68,8 +68,14 @@ public static class Host
                 Engine.Release(n[2], n[3]);
                 Frames(1);
                 break;
-            case "pause": Engine.SendToAll("OnApplicationPause", true); break;
-            case "resume": Engine.SendToAll("OnApplicationPause", false); break;
+            case "pause":
+                Engine.SendToAll("OnApplicationFocus", false);
+                Engine.SendToAll("OnApplicationPause", true);
+                break;
+            case "resume":
+                Engine.SendToAll("OnApplicationPause", false);
+                Engine.SendToAll("OnApplicationFocus", true);
+                break;
             case "show": Show(); break;
             case "quit":
                 Engine.SendToAll("OnApplicationQuit");

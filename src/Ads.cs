@@ -238,9 +238,9 @@ public class Ads
 
 	/// <summary>
 	/// Any focus change restarts the cool-down, so an interstitial is not shown right after the
-	/// player returns to the app.
+	/// player returns to the app. MainGrid passes the engine's focus message on.
 	/// </summary>
-	void OnApplicationFocus(bool hasFocus) {
+	public void OnApplicationFocus(bool hasFocus) {
 		markAdTime();
 	}
 

@@ -42,7 +42,7 @@ public class BlastMapReader
             stream = new MemoryStream(raw_file_data);
         }
         else {
-            stream = new FileStream(p, FileMode.Open);
+            stream = new FileStream(p, FileMode.Open, FileAccess.Read);
         }
 
 

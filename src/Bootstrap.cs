@@ -130,6 +130,7 @@ public class BootStrap : MonoBehaviour {
 		} else {
 			Debug.Log("WWW Error: "+ www.error);
 		}    
+		www.Dispose ();
 	}
 
 

@@ -748,7 +748,8 @@ public class ClassicGrid : MainGrid
                 shot.directionAngle = fireAngle;
                 shot.speed = SHOT_SPEED;
                 fireAngle = 888;
-                SoundFireAt(shot.transform.position);
+                if (!indicate)
+                    SoundFireAt(shot.transform.position);
 
             }
         }
@@ -829,7 +830,7 @@ public class ClassicGrid : MainGrid
             if (shot.bounceCount % 2 == 1)
                 speed = -speed;
         }
-        else if (!indicate && gs.mode == GameState.DEFEND || gs.mode == GameState.SLIDES)
+        else if (!indicate && (gs.mode == GameState.DEFEND || gs.mode == GameState.SLIDES))
         {
             float dif = shot.directionAngle * 180 / 3.1415925f - angle * 180 / 3.1415925f;
             dif = (((int)dif) + 360000000) % 360;
@@ -1315,14 +1316,14 @@ public class ClassicGrid : MainGrid
             if (shot != null)
             {
                 shot.MoveShot();
-                if (gs.mode == GameState.ATTACK && !indicate)
+                if (gs.mode == GameState.ATTACK)
                 {
                     int bounce = shot.SideBounceShot();
-                    if (bounce == -1)
+                    if (bounce == -1 && !indicate)
                     {
                         leftSideGameObject.Flash();
                     }
-                    if (bounce == 1)
+                    if (bounce == 1 && !indicate)
                     {
                         rightSideGameObject.Flash();
                     }
@@ -2057,7 +2058,7 @@ public class ClassicGrid : MainGrid
                     Debug.Log("Removed " + path);
                 }
 
-                Stream stream = new FileStream(tmpPath, FileMode.Open);
+                using Stream stream = new FileStream(tmpPath, FileMode.Open);
                 BinaryReader iss = new BinaryReader(stream);
 
                 int vers = iss.ReadInt16();
@@ -2293,6 +2294,8 @@ public class ClassicGrid : MainGrid
                     oss.Write((byte)1);
                     OrbWrite(oss, orb);
                 }
+                else
+                    oss.Write((byte)0);
             }
 
             size = messages.Count;

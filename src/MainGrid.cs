@@ -789,6 +789,10 @@ public abstract class MainGrid : MonoBehaviour {
         }
     }
 
+    private void OnApplicationFocus(bool hasFocus) {
+        Ads.ads.OnApplicationFocus(hasFocus);
+    }
+
     public abstract bool Load();
     public abstract void Save();
     public abstract void Delete();

@@ -76,7 +76,7 @@ public class Options
 
             if (File.Exists(filename))
             {
-                Stream s = new FileStream(filename, FileMode.Open);
+                using Stream s = new FileStream(filename, FileMode.Open);
                 BinaryReader r = new BinaryReader(s);
 
                 ver = r.ReadInt16();

@@ -286,9 +286,9 @@ public class Orb : MonoBehaviour, Decoratable {
 			decorativeCounter++;
 			float x2 = this.transform.localPosition.x;
 			float y2 = this.transform.localPosition.y;
-			// Moves down .1 per call while alpha falls linearly; from the initial -1 the counter
+			// Moves up .1 per call while alpha falls linearly; from the initial -1 the counter
 			// gives alpha 1 on the first call and 0 at 50, when it reports done.
-			y2 -= .1f;
+			y2 += .1f;
 			this.transform.localPosition = new Vector3(x2,y2,this.transform.localPosition.z);
 			float a2 = (decorativeCounter/50f);
 			a2 = 1-a2;

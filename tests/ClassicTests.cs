@@ -79,6 +79,20 @@ public class ClassicTests
     }
 
     [Fact]
+    public void TheAimingPreviewPlaysNoFireSound()
+    {
+        using (var run = new Run("com.mivetro.attack"))
+        {
+            run.Play();
+            ClassicGrid grid = Run.Find<ClassicGrid>();
+            grid.indicatorOn = true;
+            Fire(run, grid);
+            run.Do("frames 20");
+            Assert.Single(run.Log.Split('\n'), l => l.Contains("Sound Sounds/fire.wav"));
+        }
+    }
+
+    [Fact]
     public void ClearingTheLastOrbCompletesTheLevel()
     {
         using (var run = new Run("com.mivetro.attack"))

@@ -2,6 +2,7 @@
  * The start, the menu, the title, the settings file, and a game saved and resumed.
  */
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -105,6 +106,11 @@ public class StartTests
         {
             run.Play();
             ClassicGrid grid = Run.Find<ClassicGrid>();
+            // Saved while the popped orbs and their points still rise.
+            foreach (Orb o in ClassicTests.PlayOrbs(grid).Where(o => o.y > 1.5f && Mathf.Abs(o.x) < 1.2f))
+                o.kind = grid.shot.kind;
+            ClassicTests.Fire(run, grid);
+            Assert.True(run.Until(() => grid.gs.score > 0, 100));
             grid.gs.score = 77;
             queued = grid.shotsQueue.Count;
             run.Do("pause");

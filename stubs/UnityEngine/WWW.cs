@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(15) };
 
@@ -70,6 +70,9 @@ namespace UnityEngine
         public int bytesDownloaded => isDone ? bytes.Length : 0;
 
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
+
+        /// <summary>Holds nothing native to release: the download ends with its task.</summary>
+        public void Dispose() { }
 
         void Collect()
         {
