@@ -109,10 +109,10 @@ public class BlitzGrid : MainGrid
 
     private Orb AllocOrb(int c)
     {
-        Orb orb = Instantiate(anOrb) as Orb;
+        Orb orb = Instantiate(anOrb);
         orb.blitzGrid = this;
         orb.kind = c;
-        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - GameState.ORB_BALL1 + 1]) as GameObject;
+        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - GameState.ORB_BALL1 + 1]);
         orb.orbSprite.transform.parent = orb.transform;
         orb.transform.parent = this.transform;
         orb.transform.localScale = new Vector3(BALL_SCALE, BALL_SCALE, 1);
@@ -128,7 +128,7 @@ public class BlitzGrid : MainGrid
 
     private Block AllocBlock(int r, int c, int n, int item)
     {
-        Block b = Instantiate(aBlock) as Block;
+        Block b = Instantiate(aBlock);
         b.blitzGrid = this;
         b.transform.parent = this.transform;
         b.transform.localPosition = CellPosition(r, c);
@@ -150,17 +150,17 @@ public class BlitzGrid : MainGrid
         b.SetText(string.Empty);
         if (b.extraBall)
         {
-            b.clearGlobe = Instantiate(aClearGlobe) as GameObject;
+            b.clearGlobe = Instantiate(aClearGlobe);
             AttachTo(b, b.clearGlobe.transform);
         }
         if (b.extraStar)
         {
-            b.star = Instantiate(aStar) as Star;
+            b.star = Instantiate(aStar);
             AttachTo(b, b.star.transform);
         }
         if (b.extraFreeze)
         {
-            b.freeze = Instantiate(aFreeze) as Freeze;
+            b.freeze = Instantiate(aFreeze);
             AttachTo(b, b.freeze.transform);
         }
         if (b.extraThree)
@@ -210,7 +210,7 @@ public class BlitzGrid : MainGrid
         Wall(WW + 1, 0, 2, 4 * WH);
         Wall(0, TOP + 1, 2 * WW + 4, 2);
 
-        arrowGameObject = GameObject.Instantiate(anArrowSprite) as GameObject;
+        arrowGameObject = GameObject.Instantiate(anArrowSprite);
         arrowGameObject.SetActive(false);
 
         shooter = AllocOrb(GameState.ORB_BALL1);

@@ -114,7 +114,7 @@ public class ClassicGrid : MainGrid
 
     private Orb AllocEmptyOrb()
     {
-        Orb orb = Orb.Instantiate(anOrb) as Orb;
+        Orb orb = Orb.Instantiate(anOrb);
         return orb;
     }
     private Orb AllocOrb()
@@ -124,9 +124,9 @@ public class ClassicGrid : MainGrid
     }
     private Orb AllocOrb(int c)
     {
-        Orb orb = Instantiate(anOrb) as Orb;
+        Orb orb = Instantiate(anOrb);
         orb.kind = c;
-        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - ORB_BALL1 + 1]) as GameObject;
+        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - ORB_BALL1 + 1]);
         orb.orbSprite.transform.localScale = new Vector3(15f / 31.5f, 15f / 31.5f); //0.47619f;
         orb.orbSprite.transform.parent = orb.transform;
         return orb;
@@ -145,7 +145,7 @@ public class ClassicGrid : MainGrid
         Vector3 localPos = orb.orbSprite.transform.localPosition;
         Vector3 localScale = orb.orbSprite.transform.localScale;
         GameObject.Destroy(orb.orbSprite.gameObject);
-        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - ORB_BALL1 + 1]) as GameObject;
+        orb.orbSprite = GameObject.Instantiate(anOrbSprite[c - ORB_BALL1 + 1]);
         orb.orbSprite.transform.parent = orb.transform;
         orb.orbSprite.transform.localPosition = localPos;
         orb.orbSprite.transform.localScale = localScale;
@@ -155,9 +155,9 @@ public class ClassicGrid : MainGrid
 
     private Orb AllocCenterOrb()
     {
-        Orb orb = Instantiate(anOrb) as Orb;
+        Orb orb = Instantiate(anOrb);
         orb.kind = ORB_CENTER;
-        orb.orbSprite = GameObject.Instantiate(aCenterOrbSprite) as GameObject;
+        orb.orbSprite = GameObject.Instantiate(aCenterOrbSprite);
         orb.orbSprite.transform.localScale = new Vector3(15.0f / 31.5f, 15.0f / 31.5f); //0.47619f;
         orb.orbSprite.transform.parent = orb.transform;
         return orb;
@@ -175,11 +175,11 @@ public class ClassicGrid : MainGrid
 
     private Orb AllocAnimatedCenterOrb(int r=-1, int c=-1)
     {
-        Orb orb = Orb.Instantiate(anOrb) as Orb;
+        Orb orb = Orb.Instantiate(anOrb);
         orb.classicGrid = this;
         orb.name = "Orb (Center)";
         orb.kind = ORB_CENTER;
-        orb.orbSprite = GameObject.Instantiate(aClearGlobe) as GameObject;
+        orb.orbSprite = GameObject.Instantiate(aClearGlobe);
         orb.orbSprite.transform.parent = orb.transform;
         orb.orbSprite.transform.localScale
             = new Vector3(15.0f / 31.5f, 15.0f / 31.5f, 15.0f / 31.5f) * 1.24f; //0.47619f
@@ -337,9 +337,9 @@ public class ClassicGrid : MainGrid
     {
         float ratioScale = 3.675f;
 
-        Number number = Number.Instantiate(aNumber) as Number;
+        Number number = Number.Instantiate(aNumber);
         number.transform.parent = this.transform;
-        number.numberSprite = Instantiate(aTextBW) as GameObject;
+        number.numberSprite = Instantiate(aTextBW);
         number.numberSprite.transform.parent = number.transform;
         number.transform.localScale = new Vector3(ratioScale, ratioScale);
         number.numberSprite.GetComponent<TextMesh>().text = text;
@@ -376,7 +376,7 @@ public class ClassicGrid : MainGrid
         Debug.Log("WW WH " + WW + " " + WH);
         Debug.Log("Z " + Z2D);
         Debug.Log("pct " + whPct);
-        arrowGameObject = GameObject.Instantiate(anArrowSprite) as GameObject;
+        arrowGameObject = GameObject.Instantiate(anArrowSprite);
         arrowGameObject.transform.localPosition = new Vector3(0, (gs.mode == GameState.ATTACK)?SHOT_FIRE_Y_ATTACK:SHOT_FIRE_Y);
         arrowGameObject.SetActive(false);
 
@@ -385,11 +385,11 @@ public class ClassicGrid : MainGrid
 
         if (gs.mode == GameState.ATTACK)
         {
-            leftSideGameObject = GameObject.Instantiate(aSideSprite) as SideSprite;
+            leftSideGameObject = GameObject.Instantiate(aSideSprite);
             leftSideGameObject.transform.localPosition = new Vector3(-6.5f, 0f);
             leftSideGameObject.transform.localScale =
                 new Vector3(1f, 6 * WH * 0.9f);
-            rightSideGameObject = GameObject.Instantiate(aSideSprite) as SideSprite;
+            rightSideGameObject = GameObject.Instantiate(aSideSprite);
             rightSideGameObject.transform.localPosition = new Vector3(6.5f, 0f);
             rightSideGameObject.transform.localScale =
                 new Vector3(1f, 6 * WH * 0.9f);
@@ -803,13 +803,13 @@ public class ClassicGrid : MainGrid
         {
             float dif = shot.directionAngle * 180 / 3.1415925f - angle * 180 / 3.1415925f;
             dif = (((int)dif) + 360000000) % 360;
-            for (int i = 0; i < (int)6; i++)
+            for (int i = 0; i < 6; i++)
             {
-                float rdif = dif - i * (int)60.0f;
-                if (rdif >= 0 && rdif <= (int)30.0f)
-                    speed = UnityEngine.Random.value * (int)30.0f / 180.0f * 3.1415925f;
-                if (rdif <= 0 && rdif >= -(int)30.0f)
-                    speed = -(UnityEngine.Random.value * (int)30) / 180.0f * 3.1415925f;
+                float rdif = dif - i * 60;
+                if (rdif >= 0 && rdif <= 30)
+                    speed = UnityEngine.Random.value * 30 / 180.0f * 3.1415925f;
+                if (rdif <= 0 && rdif >= -30)
+                    speed = -(UnityEngine.Random.value * 30) / 180.0f * 3.1415925f;
             }
             if (gs.DEBUG)
             {
@@ -834,13 +834,13 @@ public class ClassicGrid : MainGrid
         {
             float dif = shot.directionAngle * 180 / 3.1415925f - angle * 180 / 3.1415925f;
             dif = (((int)dif) + 360000000) % 360;
-            for (int i = 0; i < (int)6; i++)
+            for (int i = 0; i < 6; i++)
             {
-                float rdif = dif - i * (int)60.0f;
-                if (rdif >= 0 && rdif <= (int)30.0f)
-                    speed = UnityEngine.Random.value * (int)30.0f / 180.0f * 3.1415925f;
-                if (rdif <= 0 && rdif >= -(int)30.0f)
-                    speed = -(UnityEngine.Random.value * (int)30) / 180.0f * 3.1415925f;
+                float rdif = dif - i * 60;
+                if (rdif >= 0 && rdif <= 30)
+                    speed = UnityEngine.Random.value * 30 / 180.0f * 3.1415925f;
+                if (rdif <= 0 && rdif >= -30)
+                    speed = -(UnityEngine.Random.value * 30) / 180.0f * 3.1415925f;
             }
             if (gs.DEBUG)
             {
@@ -969,7 +969,7 @@ public class ClassicGrid : MainGrid
         if (anyBlown)
         {
             ShowScore();
-            NumberRaiseFrom(sum / (float)count, "" + points);
+            NumberRaiseFrom(sum / count, "" + points);
         }
     }
 

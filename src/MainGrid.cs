@@ -644,8 +644,8 @@ public abstract class MainGrid : MonoBehaviour {
 
         float controlZ = -6;
 
-        backText = Instantiate<GameObject>(aTextBW) as GameObject;
-        backText.transform.localScale *= (float)1.5;
+        backText = Instantiate(aTextBW);
+        backText.transform.localScale *= 1.5f;
         backText.transform.localPosition =
             new Vector3(controlMargin + (-WW * whPct), WH - (deviceIsIphoneX ? 0.1f : 0), controlZ);
         backText.GetComponent<TextMesh>().anchor = TextAnchor.UpperLeft;
@@ -669,14 +669,14 @@ public abstract class MainGrid : MonoBehaviour {
         float hof = -WH + stack;
         if (deviceIsIphoneX)
             hof += 1;
-        highscoreText = Instantiate<GameObject>(aTextBW) as GameObject;
+        highscoreText = Instantiate(aTextBW);
         highscoreText.transform.localScale *= dataFont;
         highscoreText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
         highscoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
         highscoreText.GetComponent<TextMesh>().text = "" + Options.options().highscore;
 
-        highscoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        highscoreLabelText = Instantiate(aTextBW);
         highscoreLabelText.transform.localScale *= labelFont;
         highscoreLabelText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
@@ -684,14 +684,14 @@ public abstract class MainGrid : MonoBehaviour {
         highscoreLabelText.GetComponent<TextMesh>().text = "HIGHSCORE";
         hof++;
 
-        scoreText = Instantiate<GameObject>(aTextBW) as GameObject;
+        scoreText = Instantiate(aTextBW);
         scoreText.transform.localScale *= dataFont;
         scoreText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
         scoreText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
         scoreText.GetComponent<TextMesh>().text = "" + gs.score;
 
-        scoreLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        scoreLabelText = Instantiate(aTextBW);
         scoreLabelText.transform.localScale *= labelFont;
         scoreLabelText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);
@@ -700,14 +700,14 @@ public abstract class MainGrid : MonoBehaviour {
 
         hof++;
 
-        levelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        levelText = Instantiate(aTextBW);
         levelText.transform.localScale *= dataFont;
         levelText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof, controlZ);
         levelText.GetComponent<TextMesh>().anchor = TextAnchor.LowerRight;
         levelText.GetComponent<TextMesh>().text = "" + Options.options().bestLevel;
 
-        levelLabelText = Instantiate<GameObject>(aTextBW) as GameObject;
+        levelLabelText = Instantiate(aTextBW);
         levelLabelText.transform.localScale *= labelFont;
         levelLabelText.transform.localPosition =
             new Vector3(-controlMargin + ((WW) * whPct), hof - 0.2f * highscoreText.transform.localScale.z + 0.925f, controlZ);

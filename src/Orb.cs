@@ -329,7 +329,7 @@ public class Orb : MonoBehaviour, Decoratable {
 		// Sub-orbs are spread evenly in phase: with three, each is 2PI/3 ahead and orbits at
 		// distance .115.
 		float distance = 0.10f + 0.005f*subOrbs.Length;
-		float angleDif = 2*Mathf.PI / (float)subOrbs.Length;
+		float angleDif = 2*Mathf.PI / subOrbs.Length;
 		animThreeOrbsCounter++;
 
 		float angleTOT = animThreeOrbsCounter/12f;

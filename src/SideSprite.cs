@@ -18,7 +18,7 @@ public class SideSprite : MonoBehaviour {
 	// Update is called once per frame
 	void Update () {
 		if (flashing) {
-			transform.localScale = transform.localScale*((float)0.7) + normalScale*((float) 0.3);
+			transform.localScale = transform.localScale*0.7f + normalScale*0.3f;
 			if (Mathf.Abs(transform.localScale.y-normalScale.y) < 0.01f) {
 				flashing = false;
 			}

@@ -65,7 +65,7 @@ public class TitleScript : MonoBehaviour {
 				Vector3 newToPosPart;
 				// Five copies in the glow colour, each pushed .01 back in z and nudged slightly in
 				// x or y, form an outline behind the letters.
-				newTo = (GameObject) Instantiate(to);
+				newTo = Instantiate(to);
 				newTo.transform.parent = this.transform;
 				newToPosPart = newTo.transform.localPosition;
 				newToPosPart.z += .01f;
@@ -73,7 +73,7 @@ public class TitleScript : MonoBehaviour {
 				tm = newTo.GetComponent<TextMesh>();
 				tm.color = letterOuterGlowColor;
 
-				newTo = (GameObject) Instantiate(to);
+				newTo = Instantiate(to);
 				newTo.transform.parent = this.transform;
 				newToPosPart = newTo.transform.localPosition;
 				newToPosPart.y += .05f;
@@ -82,7 +82,7 @@ public class TitleScript : MonoBehaviour {
 				tm = newTo.GetComponent<TextMesh>();
 				tm.color = letterOuterGlowColor;
 
-				newTo = (GameObject) Instantiate(to);
+				newTo = Instantiate(to);
 				newTo.transform.parent = this.transform;
 				newToPosPart = newTo.transform.localPosition;
 				newToPosPart.x += .005f;
@@ -92,7 +92,7 @@ public class TitleScript : MonoBehaviour {
 				tm = newTo.GetComponent<TextMesh>();
 				tm.color = letterOuterGlowColor;
 
-				newTo = (GameObject) Instantiate(to);
+				newTo = Instantiate(to);
 				newTo.transform.parent = this.transform;
 				newToPosPart = newTo.transform.localPosition;
 				newToPosPart.x += .015f;
@@ -102,7 +102,7 @@ public class TitleScript : MonoBehaviour {
 				tm = newTo.GetComponent<TextMesh>();
 				tm.color = letterOuterGlowColor;
 
-				newTo = (GameObject) Instantiate(to);
+				newTo = Instantiate(to);
 				newTo.transform.parent = this.transform;
 				newToPosPart = newTo.transform.localPosition;
 				newToPosPart.x += .005f;
@@ -125,7 +125,7 @@ public class TitleScript : MonoBehaviour {
 			float dx = 1.2f;
 			for (int j=0; j<2; j++) {
 				float x = j*dx;
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				// Position is set before parenting, and assigning transform.parent keeps world
 				// position, so these are world coordinates at that moment.
 				newAGlass.transform.localPosition = new Vector3(x, -8, -8);
@@ -133,49 +133,49 @@ public class TitleScript : MonoBehaviour {
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -6, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -4, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -2, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 0, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 2, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 4, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 6, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
-				newAGlass = (GameObject) Instantiate(aGlass);
+				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 8, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
 				newAGlass.transform.parent = thisT.transform;
