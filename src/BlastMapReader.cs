@@ -33,13 +33,11 @@ public class BlastMapReader
         Stream stream;
 
         if (!File.Exists(p)) {
-            var dir = new WWW(p);
-            while (!dir.isDone) {
-                UnityEngine.Debug.Log("Load puzzle from " + p + " " + dir.bytesDownloaded);
+            var www = new WWW(p);
+            while (!www.isDone) {
+                UnityEngine.Debug.Log("Load puzzle from " + p + " " + www.bytesDownloaded);
             }
-            byte[] raw_file_data;
-            raw_file_data = dir.bytes;
-            stream = new MemoryStream(raw_file_data);
+            stream = new MemoryStream(www.bytes);
         }
         else {
             stream = new FileStream(p, FileMode.Open, FileAccess.Read);

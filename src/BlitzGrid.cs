@@ -696,7 +696,7 @@ public class BlitzGrid : MainGrid
     override public void Delete()
     {
         var path = Application.persistentDataPath + "/save10-" + gs.mode + ".dat";
-        File.Delete(@path);
+        File.Delete(path);
     }
 
     override public void Save()

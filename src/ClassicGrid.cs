@@ -114,13 +114,11 @@ public class ClassicGrid : MainGrid
 
     private Orb AllocEmptyOrb()
     {
-        Orb orb = Orb.Instantiate(anOrb);
-        return orb;
+        return Orb.Instantiate(anOrb);
     }
     private Orb AllocOrb()
     {
-        int colornum = GetOrbColor();
-        return AllocOrb(colornum);
+        return AllocOrb(GetOrbColor());
     }
     private Orb AllocOrb(int c)
     {
@@ -134,8 +132,7 @@ public class ClassicGrid : MainGrid
 
     private Orb ReAllocOrb(Orb orb)
     {
-        int c = GetOrbColor();
-        return ReAllocOrb(orb, c);
+        return ReAllocOrb(orb, GetOrbColor());
     }
 
     private Orb ReAllocOrb(Orb orb, int c)
@@ -258,10 +255,9 @@ public class ClassicGrid : MainGrid
         // Reallocate shot if certain color is no longer in use on grid
         if (shot != null)
         {
-            Orb orb = shot;
-            while (orb.isPlayOrb() && (inUseCounts[orb.kind] == 0))
+            while (shot.isPlayOrb() && (inUseCounts[shot.kind] == 0))
             {
-                ReAllocOrb(orb);
+                ReAllocOrb(shot);
             }
         }
         // Reallocate center spinning orbs of centerorbs if certain color is no longer in use on grid
@@ -621,9 +617,7 @@ public class ClassicGrid : MainGrid
 
         }
 
-        int n = CheckHitAtRc(orb, more, true);
-
-        return n;
+        return CheckHitAtRc(orb, more, true);
     }
 
     private int CheckHitAtRc_i(Orb landedOrb, int r, int c, bool any, bool center, HashSet<Recurse> set, int level)
@@ -2035,7 +2029,7 @@ public class ClassicGrid : MainGrid
 
             var tmpPath = Application.persistentDataPath + "/save10-" + gs.mode + "-prev.dat";
 
-            if (File.Exists(@path))
+            if (File.Exists(path))
             {
                 Debug.Log("Load game from " + path);
 
@@ -2194,7 +2188,7 @@ public class ClassicGrid : MainGrid
         override public void Delete()
         {
             var path = Application.persistentDataPath + "/save10-" + gs.mode + ".dat";
-            File.Delete(@path);
+            File.Delete(path);
         }
 
         override public void Save()

@@ -117,10 +117,9 @@ public class TitleScript : MonoBehaviour {
 			Options.m_RefractionObjects = new GameObject[6*3];
 
 			GameObject newAGlass;
-			TitleScript thisT = this;
 
 			// Turned 90 degrees here; FixedUpdate turns it back by the same total.
-			thisT.transform.Rotate(0, 0, 90);
+			this.transform.Rotate(0, 0, 90);
 			int i = 0;
 			float dx = 1.2f;
 			for (int j=0; j<2; j++) {
@@ -130,61 +129,61 @@ public class TitleScript : MonoBehaviour {
 				// position, so these are world coordinates at that moment.
 				newAGlass.transform.localPosition = new Vector3(x, -8, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -6, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -4, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, -2, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 0, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 2, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 4, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 6, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 
 				newAGlass = Instantiate(aGlass);
 				newAGlass.transform.localPosition = new Vector3(x, 8, -8);
 				newAGlass.transform.localScale = new Vector3(2f, 2f, 0);
-				newAGlass.transform.parent = thisT.transform;
+				newAGlass.transform.parent = this.transform;
 				Options.m_RefractionObjects[i++] = newAGlass;
 			}
 
 
 			// Starts huge so FixedUpdate can shrink it toward normal size.
-			thisT.transform.localScale = new Vector3(500f,500f,0);
+			this.transform.localScale = new Vector3(500f,500f,0);
 			title = null;
 
 			ready = true;
