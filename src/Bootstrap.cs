@@ -51,7 +51,7 @@ public class BootStrap : MonoBehaviour {
 			
 			
 			
-			string deviceModel = SystemInfo.deviceUniqueIdentifier;
+			string deviceId = SystemInfo.deviceUniqueIdentifier;
 			
 			
 			

@@ -44,7 +44,7 @@ public class ClassicGrid : MainGrid
     public SideSprite aSideSprite;
 
     private GameObject arrowGameObject;
-    private SideSprite leftSideGameObject, rightSideGameObject;
+    private SideSprite leftSideSprite, rightSideSprite;
 
     public List<Orb> shotsQueue = new List<Orb>();
     public List<Orb> shotsSecondaryQueue = new List<Orb>();
@@ -160,7 +160,7 @@ public class ClassicGrid : MainGrid
         return orb;
     }
 
-    private Orb AllocCenterOrb_oldStlye(int r,int c)
+    private Orb AllocCenterOrb_oldStyle(int r,int c)
     {
         Orb orb = AllocCenterOrb();
         grid[r,c] = orb;
@@ -381,13 +381,13 @@ public class ClassicGrid : MainGrid
 
         if (gs.mode == GameState.ATTACK)
         {
-            leftSideGameObject = GameObject.Instantiate(aSideSprite);
-            leftSideGameObject.transform.localPosition = new Vector3(-6.5f, 0f);
-            leftSideGameObject.transform.localScale =
+            leftSideSprite = GameObject.Instantiate(aSideSprite);
+            leftSideSprite.transform.localPosition = new Vector3(-6.5f, 0f);
+            leftSideSprite.transform.localScale =
                 new Vector3(1f, 6 * WH * 0.9f);
-            rightSideGameObject = GameObject.Instantiate(aSideSprite);
-            rightSideGameObject.transform.localPosition = new Vector3(6.5f, 0f);
-            rightSideGameObject.transform.localScale =
+            rightSideSprite = GameObject.Instantiate(aSideSprite);
+            rightSideSprite.transform.localPosition = new Vector3(6.5f, 0f);
+            rightSideSprite.transform.localScale =
                 new Vector3(1f, 6 * WH * 0.9f);
         }
 
@@ -1315,11 +1315,11 @@ public class ClassicGrid : MainGrid
                     int bounce = shot.SideBounceShot();
                     if (bounce == -1 && !indicate)
                     {
-                        leftSideGameObject.Flash();
+                        leftSideSprite.Flash();
                     }
                     if (bounce == 1 && !indicate)
                     {
-                        rightSideGameObject.Flash();
+                        rightSideSprite.Flash();
                     }
                 }
             }

@@ -25,7 +25,7 @@ public abstract class MainGrid : MonoBehaviour {
     protected bool aiming, dragging;
     protected float gameOverPhaseOneGrayOutAlpha;
     protected float gameOverPhaseGrayMidTime;
-    int SECOND_SECS = 4;
+    int SECOND_CHANCE_SECS = 4;
     protected bool gameover, gameoverImmediate, gameoverInMenu;
     public int teachStep;
     protected int teachCounter;
@@ -92,8 +92,8 @@ public abstract class MainGrid : MonoBehaviour {
             downInUR = mp.x > WW / 2 && mp.y > WH - WW / 8;
             if (downInUR)
                 return true;
-            bool inPlay = playSquare != null && playSquare.activeSelf && RectContaints(playSquare, mp);
-            bool inCont = contSquare != null && contSquare.activeSelf && RectContaints(contSquare, mp);
+            bool inPlay = playSquare != null && playSquare.activeSelf && RectContains(playSquare, mp);
+            bool inCont = contSquare != null && contSquare.activeSelf && RectContains(contSquare, mp);
             if (inCont) {
                 Debug.Log("inCont=" + inCont + " inPlay=" + inPlay);
                 MenuContOff();
@@ -128,8 +128,8 @@ public abstract class MainGrid : MonoBehaviour {
 
         if (Input.GetMouseButtonDown(0)) {
             Vector3 mp = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-            bool inPlay = playSquare != null && playSquare.activeSelf && RectContaints(playSquare, mp);
-            bool inCont = contSquare != null && contSquare.activeSelf && RectContaints(contSquare, mp);
+            bool inPlay = playSquare != null && playSquare.activeSelf && RectContains(playSquare, mp);
+            bool inCont = contSquare != null && contSquare.activeSelf && RectContains(contSquare, mp);
             if (menuOn) {
                 if (inPlay || inCont) {
                     if (teachStep == 0) {
@@ -389,13 +389,13 @@ public abstract class MainGrid : MonoBehaviour {
             gameOverPhaseOneGrayOutAlpha += 0.05f;
             if (gameOverPhaseOneGrayOutAlpha > 0.5f) {
                 gameOverPhaseOneGrayOutAlpha = 0.5f;
-                gameOverPhaseGrayMidTime = Time.time + SECOND_SECS;
+                gameOverPhaseGrayMidTime = Time.time + SECOND_CHANCE_SECS;
             }
             dim = true;
         } else if (gameOverPhaseOneGrayOutAlpha < 1) {
             if (gameoverImmediate || isExtraChance)
                 gameOverPhaseOneGrayOutAlpha = 1;
-            float elapsed = gameOverPhaseGrayMidTime - Time.time;
+            float remaining = gameOverPhaseGrayMidTime - Time.time;
             isWaitingForSecondChance = gameOverPhaseGrayMidTime > Time.time;
             if (!isWaitingForSecondChance) {
                 if (menuOn) {
@@ -432,10 +432,10 @@ public abstract class MainGrid : MonoBehaviour {
                     contText3.SetActive(true);
                     playSquare.SetActive(false);
                     playText.SetActive(false);
-                    int se = (int)(elapsed * 10f);
-                    int mm = se / 10;
-                    int ss = se % 10;
-                    contText3.GetComponent<TextMesh>().text = mm + "." + ss + "                             " + mm + "." + ss;
+                    int tenths = (int)(remaining * 10f);
+                    int secs = tenths / 10;
+                    int tenth = tenths % 10;
+                    contText3.GetComponent<TextMesh>().text = secs + "." + tenth + "                             " + secs + "." + tenth;
                 } else {
                     if(contSquare==null)
                         Debug.Log("Problem menuOn=" + menuOn);
@@ -456,7 +456,7 @@ public abstract class MainGrid : MonoBehaviour {
 
         if (gameOverPhaseOneGrayOutAlpha >= 1f) {
             isWaitingForSecondChance = false;
-            gameOverPhaseGrayMidTime -= SECOND_SECS;
+            gameOverPhaseGrayMidTime -= SECOND_CHANCE_SECS;
             if (wantCont) {
                 wantCont = false;
                 Debug.Log("wantCont.ContGameBeforeAd");
@@ -483,7 +483,7 @@ public abstract class MainGrid : MonoBehaviour {
         }
     }
 
-    public bool RectContaints(GameObject go, Vector3 mp) {
+    public bool RectContains(GameObject go, Vector3 mp) {
         float x = go.transform.position.x;
         float y = go.transform.position.y;
         float w = go.transform.localScale.x;
