@@ -57,15 +57,15 @@ public class BootStrap : MonoBehaviour {
 			
 			
 			
-			string deviceModelModelV = SystemInfo.deviceModel;
-			deviceModelModelV = WWW.EscapeURL (deviceModelModelV);
-			string deviceIDModelV = "-";
-			deviceIDModelV = WWW.EscapeURL (deviceIDModelV);
-			string osModelV = SystemInfo.operatingSystem;
-			osModelV = WWW.EscapeURL (osModelV);
+			string deviceModelV = SystemInfo.deviceModel;
+			deviceModelV = WWW.EscapeURL (deviceModelV);
+			string deviceIdV = "-";
+			deviceIdV = WWW.EscapeURL (deviceIdV);
+			string osV = SystemInfo.operatingSystem;
+			osV = WWW.EscapeURL (osV);
 			string storeV = Options.STORE;
 			string appVersionV = Application.version;
-			string url = "https://status.stats-server.example:8443/s?a="+appModeV+"&m="+deviceModelModelV+"&s="+deviceIDModelV+"&v="+osModelV+"&l="+storeV+"&d="+appVersionV;	
+			string url = "https://status.stats-server.example:8443/s?a="+appModeV+"&m="+deviceModelV+"&s="+deviceIdV+"&v="+osV+"&l="+storeV+"&d="+appVersionV;	
 			
 			WWW www = new WWW (url);
 			StartCoroutine (WaitForRequest (www));
@@ -105,9 +105,9 @@ public class BootStrap : MonoBehaviour {
 
 				if (pair.StartsWith("apw=")) {
 					string num = pair.Substring(4);
-					int ad_wait_invitation = int.Parse(num);
-					if (opts.adPreWait != ad_wait_invitation) {
-						opts.adPreWait = ad_wait_invitation;
+					int ad_pre_wait = int.Parse(num);
+					if (opts.adPreWait != ad_pre_wait) {
+						opts.adPreWait = ad_pre_wait;
 						changed = true;
 					}
 				}
