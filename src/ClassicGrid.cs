@@ -862,7 +862,7 @@ public class ClassicGrid : MainGrid
             {
                 if (grid[DIA, DIA - 7].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA, DIA - 7))
-                        PopCenter(DIA, DIA + -7);
+                        PopCenter(DIA, DIA - 7);
 
                 if (grid[DIA, DIA + 7].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA, DIA + 7))
@@ -870,15 +870,15 @@ public class ClassicGrid : MainGrid
 
                 if (grid[DIA - 7, DIA - 3].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA - 7, DIA - 3))
-                        PopCenter(DIA + -7, DIA + -3);
+                        PopCenter(DIA - 7, DIA - 3);
 
                 if (grid[DIA + 7, DIA - 3].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA + 7, DIA - 3))
-                        PopCenter(DIA + 7, DIA + -3);
+                        PopCenter(DIA + 7, DIA - 3);
 
                 if (grid[DIA - 7, DIA + 4].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA - 7, DIA + 4))
-                        PopCenter(DIA + -7, DIA + 4);
+                        PopCenter(DIA - 7, DIA + 4);
 
                 if (grid[DIA + 7, DIA + 4].kind == ORB_CENTER)
                     if (!CheckAroundAtRc(DIA + 7, DIA + 4))
