@@ -90,7 +90,7 @@ public class AdsTests
             run.Do("frames 20", "tap 540 960", "frames 2");
             Assert.True(Run.Shows("CONTINUE GAME"));
             Assert.True(Run.Shows(numbered + " BLOCKS CLEARED"));
-            Assert.DoesNotContain(grid.blocks, b => b.transform.position.y < grid.FIRE_Y + 4 * 2 * 6.6666665f / 7);
+            Assert.DoesNotContain(grid.blocks, b => b.transform.position.y < grid.FIRE_Y + 4 * BlitzTests.CELL);
             Assert.False(grid.menuOn);
             run.Do("drag 540 300 540 960");
             Assert.True(run.Until(() => grid.gs.level == 3, 1000));
@@ -103,7 +103,7 @@ public class AdsTests
     {
         foreach (Block b in grid.blocks)
         {
-            b.transform.position -= new Vector3(0, 8 * 2 * 6.6666665f / 7, 0);
+            b.transform.position -= new Vector3(0, 8 * BlitzTests.CELL, 0);
             b.n = 99;
         }
         run.Do("drag 540 300 540 960");

@@ -10,7 +10,7 @@ using Xunit;
 public class BlitzTests
 {
     const int BALL = 1, STAR = 2, THREE = 3, FREEZE = 4;
-    const float CELL = 2 * 6.6666665f / 7;
+    internal const float CELL = 2 * 6.6666665f / 7;
 
     /// <summary>Saves a BLITZ game at level 1 with the given blocks, each {row, column, n, item},
     /// and the shooter under the middle column.</summary>
